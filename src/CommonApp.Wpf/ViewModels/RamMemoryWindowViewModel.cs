@@ -8,7 +8,7 @@ using TelneVia.UltrasonicEvalSoftware.Localization;
 using TelneVia.UltrasonicEvalSoftware.Services.Interfaces;
 using TelneVia.UltrasonicEvalSoftware.ViewModels.Interfaces;
 using TelneVia.Usb;
-using TelneVia.Usb.AS6031;
+using static TelneVia.Usb.AS6031;
 using TelneVia.UltrasonicEvalSoftware.Extensions.NotificationServiceExtensions;
 
 namespace TelneVia.UltrasonicEvalSoftware.ViewModels {

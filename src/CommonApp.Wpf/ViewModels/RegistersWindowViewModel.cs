@@ -12,8 +12,7 @@ using TelneVia.UltrasonicEvalSoftware.Services;
 using TelneVia.UltrasonicEvalSoftware.Services.Interfaces;
 using TelneVia.UltrasonicEvalSoftware.ViewModels.Interfaces;
 using TelneVia.Usb;
-using TelneVia.Usb.AS6031;
-using TelneVia.Usb.AS6031.Memory;
+using static TelneVia.Usb.AS6031;
 using TelneVia.UltrasonicEvalSoftware.Extensions.NotificationServiceExtensions;
 
 namespace TelneVia.UltrasonicEvalSoftware.ViewModels {

@@ -2,7 +2,6 @@ using At2Tools.Shepherd.Config;
 using At2Tools.Shepherd.Logging;
 using TelneVia.Common.Commands;
 using TelneVia.Common.Converters;
-using TelneVia.Common.Presentation.ViewModels;
 using TelneVia.Common.Services.Interfaces;
 using TelneVia.UltrasonicEvalSoftware.Extensions.NotificationServiceExtensions;
 using TelneVia.UltrasonicEvalSoftware.Localization;

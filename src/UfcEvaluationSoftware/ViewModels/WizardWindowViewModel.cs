@@ -8,7 +8,7 @@ using TelneVia.UltrasonicEvalSoftware.Models.Wizard;
 using TelneVia.UltrasonicEvalSoftware.Services.Interfaces;
 using TelneVia.UltrasonicEvalSoftware.ViewModels.Interfaces;
 using TelneVia.Usb;
-using TelneVia.Usb.AS6031;
+using static TelneVia.Usb.AS6031;
 
 namespace TelneVia.UltrasonicEvalSoftware.ViewModels
 {

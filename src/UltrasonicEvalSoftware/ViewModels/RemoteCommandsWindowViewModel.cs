@@ -3,7 +3,7 @@ using TelneVia.Common.Services.Interfaces;
 using TelneVia.UltrasonicEvalSoftware.Services.Interfaces;
 using TelneVia.UltrasonicEvalSoftware.ViewModels.Interfaces;
 using TelneVia.Usb;
-using TelneVia.Usb.AS6031;
+using static TelneVia.Usb.AS6031;
 using System;
 using static At2Tools.Shepherd.Logging.Log;
 

@@ -1,6 +1,6 @@
 using TelneVia.Common.Services.Interfaces;
 using TelneVia.Usb;
-using TelneVia.Usb.Session;
+using static TelneVia.Usb.Session;
 using TelneVia.UltrasonicEvalSoftware.Services.Interfaces;
 using System.IO;
 using At2Tools.Shepherd.Logging;

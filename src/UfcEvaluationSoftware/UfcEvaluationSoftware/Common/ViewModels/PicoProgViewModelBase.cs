@@ -3,7 +3,7 @@ using TelneVia.Common.Services.Interfaces;
 using TelneVia.UltrasonicEvalSoftware.Models;
 using TelneVia.UltrasonicEvalSoftware.Services.Interfaces;
 using TelneVia.Usb;
-using TelneVia.Usb.AS6031;
+using static TelneVia.Usb.AS6031;
 using System;
 using System.Collections.ObjectModel;
 using System.Windows.Data;

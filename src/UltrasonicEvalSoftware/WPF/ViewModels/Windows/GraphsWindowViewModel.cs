@@ -7,7 +7,7 @@ using System.Linq;
 using TelneVia.UltrasonicEvalSoftware.Localization;
 using ScottPlot;
 using TelneVia.Common.Services.Interfaces;
-using TelneVia.Usb.AS6031;
+using static TelneVia.Usb.AS6031;
 
 
 namespace TelneVia.UltrasonicEvalSoftware.ViewModels

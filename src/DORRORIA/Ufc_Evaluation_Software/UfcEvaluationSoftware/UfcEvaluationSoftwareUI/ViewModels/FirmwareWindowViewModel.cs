@@ -15,8 +15,7 @@ using TelneVia.UltrasonicEvalSoftware.Properties;
 using TelneVia.UltrasonicEvalSoftware.Services.Interfaces;
 using TelneVia.UltrasonicEvalSoftware.ViewModels.Interfaces;
 using TelneVia.Usb;
-using TelneVia.Usb.AS6031;
-using TelneVia.Usb.AS6031.PicoProg;
+using static TelneVia.Usb.AS6031;
 
 namespace TelneVia.UltrasonicEvalSoftware.ViewModels
 {
