@@ -1,6 +1,7 @@
 // Stand-in for the maker's TelneVia.Usb driver library: the AS6031 / AS6040 driver the program calls, working on
 // the simulated chip of the PicoProg it is opened on (see SimulatedChip).
 using System;
+using System.Buffers.Binary;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
@@ -204,7 +205,7 @@ namespace TelneVia.Usb
         }
 
         /// <summary>
-        /// Reads count bytes from RAM or firmware data, each word most significant byte first
+        /// Reads count bytes from RAM or firmware data, each word least significant byte first
         /// </summary>
         public byte[] Read(RemoteCommand command, byte address, int count)
         {
@@ -220,7 +221,7 @@ namespace TelneVia.Usb
             bool nvram = IsNvram(command, RemoteCommand.RC_RAA_WR_NVRAM, RemoteCommand.RC_RAA_WR_RAM);
             for (int i = 0; i + 4 <= Math.Min(data.Length, maxLength); i += 4)
             {
-                WriteWord(nvram, address + i / 4, (uint)(data[i] << 24 | data[i + 1] << 16 | data[i + 2] << 8 | data[i + 3]));
+                WriteWord(nvram, address + i / 4, BinaryPrimitives.ReadUInt32LittleEndian(data.AsSpan(i)));
             }
         }
 

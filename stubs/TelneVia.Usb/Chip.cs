@@ -1,6 +1,7 @@
 // Stand-in for the maker's TelneVia.Usb driver library and the PicoProg device: the chip base class,
 // the chip types, the library's exception and its extension methods.
 using System;
+using System.Buffers.Binary;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 
@@ -85,11 +86,13 @@ namespace TelneVia.Usb
     public static class TelneViaUsbExtensions
     {
         /// <summary>
-        /// The word as the bytes sent to the chip, most significant first
+        /// The word as the bytes sent to the chip, least significant first
         /// </summary>
         public static byte[] ToByteParam(this uint value)
         {
-            return new[] { (byte)(value >> 24), (byte)(value >> 16), (byte)(value >> 8), (byte)value };
+            byte[] data = new byte[4];
+            BinaryPrimitives.WriteUInt32LittleEndian(data, value);
+            return data;
         }
 
         /// <summary>
