@@ -185,6 +185,7 @@ namespace TelneVia.UltrasonicEvalSoftware.ViewModels
         public DelegateCommand<string> LoadConfigCommand => loadConfigCommand ?? (loadConfigCommand = new DelegateCommand<string>(ExecuteLoadConfigCommand, path => DeviceInterface != null));
         public DelegateCommand<string> SaveConfigCommand => saveConfigCommand ?? (saveConfigCommand = new DelegateCommand<string>(ExecuteSaveConfigCommand, path => DeviceInterface != null));
         public DelegateCommand<string> SaveConfigHexCommand => saveConfigHexCommand ?? (saveConfigHexCommand = new DelegateCommand<string>(ExecuteSaveConfigHexCommand, path => DeviceInterface != null));
+        public DelegateCommand ClearRecentConfigsCommand => clearRecentConfigsCommand ?? (clearRecentConfigsCommand = new DelegateCommand(() => FileSystemService.ClearRecentConfigurationFiles()));
         public DelegateCommand<string> ChangeStoreDataFileCommand => changeStoreDataFileCommand ?? (changeStoreDataFileCommand = new DelegateCommand<string>(ExecuteChangeStoreDataFileCommand, path => DeviceInterface != null));
         public DelegateCommand SetDefaultStoreDataFileCommand => setDefaultStoreDataFileCommand ?? (setDefaultStoreDataFileCommand = new DelegateCommand(ExecuteSetDefaultStoreDataFileCommand, () => DeviceInterface != null));
         public DelegateCommand OpenStoreDataFolderCommand => openStoreDataFolderCommand ?? (openStoreDataFolderCommand = new DelegateCommand(ExecuteOpenStoreDataFolderCommand, () => DeviceInterface != null && DeviceInterface.Logger != null && !string.IsNullOrWhiteSpace(DeviceInterface.Logger.Path)));
@@ -419,7 +420,7 @@ namespace TelneVia.UltrasonicEvalSoftware.ViewModels
                     if(logFilePath != null && !string.IsNullOrWhiteSpace(logFilePath))
                     {
                         FileInfo logFile = new FileInfo(logFilePath);
-                        Process.Start(logFile.DirectoryName);
+                        Process.Start(new ProcessStartInfo(logFile.DirectoryName) { UseShellExecute = true });
                     }
                 }
                 catch(Exception ex)

@@ -502,7 +502,7 @@ namespace TelneVia.UltrasonicEvalSoftware.ViewModels
             }
 
             // Open help file
-            ProcessStartInfo startInfo = new ProcessStartInfo(pathToStorageFile);
+            ProcessStartInfo startInfo = new ProcessStartInfo(pathToStorageFile) { UseShellExecute = true };
             Process.Start(startInfo);
         }
 
