@@ -316,7 +316,8 @@ namespace TelneVia.Usb
                 {
                     File.AppendAllText(Path, string.Join(separator, items.Select(i => i.Name).Prepend("Time")) + Environment.NewLine);
                 }
-                File.AppendAllText(Path, string.Join(separator, items.Select(i => i.Value.ToString("G9", format)).Prepend(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff", CultureInfo.InvariantCulture))) + Environment.NewLine);
+                string time = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff", CultureInfo.InvariantCulture);
+                File.AppendAllText(Path, string.Join(separator, items.Select(i => i.Value.ToString("G9", format)).Prepend(time)) + Environment.NewLine);
             }
         }
     }
