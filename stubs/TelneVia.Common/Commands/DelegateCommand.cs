@@ -35,12 +35,12 @@ namespace TelneVia.Common.Commands
         }
 
         /// <summary>
-        /// Raises CanExecuteChanged on the UI thread (directly when there is no application).
+        /// Raises CanExecuteChanged on the UI thread (directly when already there or when there is no application).
         /// </summary>
         public void RaiseCanExecuteChangedDispatched()
         {
             var dispatcher = Application.Current?.Dispatcher;
-            if (dispatcher == null)
+            if (dispatcher == null || dispatcher.CheckAccess())
             {
                 RaiseCanExecuteChanged();
             }
