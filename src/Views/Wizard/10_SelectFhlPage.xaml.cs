@@ -1,0 +1,19 @@
+using System.Windows.Controls;
+using System.Windows.Data;
+using TelneVia.UltrasonicEvalSoftware.ViewModels;
+
+namespace TelneVia.UltrasonicEvalSoftware.Views.Wizard
+{
+    public partial class SelectFhlPage : Page
+    {
+        public SelectFhlPage()
+        {
+            InitializeComponent();
+        }
+
+        private void ReleaseDelay_SourceUpdated(object sender, DataTransferEventArgs e)
+        {
+            ((WizardWindowViewModel)DataContext).UpdateReleaseDelayDownCommand.Execute(null);
+        }
+    }
+}
