@@ -1,5 +1,6 @@
 using System;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 
 // General Information about an assembly is controlled through the following 
@@ -14,6 +15,7 @@ using System.Runtime.InteropServices;
 [assembly: AssemblyTrademark("")]
 [assembly: AssemblyCulture("")]
 [assembly: ComVisible(false)]
+[assembly: InternalsVisibleTo("UltrasonicEvalSoftware.Tests")]
 // The following GUID is for the ID of the typelib if this project is exposed to COM
 [assembly: Guid("6e832139-54ff-486b-aeb8-5215c08b9053")]
 // Version information for an assembly consists of the following four values:
