@@ -21,9 +21,7 @@ namespace TelneVia.Common.Services
 
         public string OpenFile(string title, string filter, FileDialog.FileDialogType dialogType, string initialDirectory)
         {
-            Win32.FileDialog dialog = dialogType == FileDialog.FileDialogType.SaveFileDialog ? new Win32.SaveFileDialog() : new Win32.OpenFileDialog();
-            dialog.InitialDirectory = initialDirectory;
-            return Show(dialog, title, filter);
+            return Show(new Win32.OpenFileDialog { InitialDirectory = initialDirectory }, title, filter);
         }
 
         public string SaveFileAs(string title, string filter, string defaultExt) => SaveFileAs(title, filter, defaultExt, "", "", true);

@@ -31,8 +31,7 @@ namespace TelneVia.Common.Services.Interfaces
     {
         public enum FileDialogType
         {
-            OpenFileDialog,
-            SaveFileDialog
+            OpenFileDialog
         }
     }
 }
