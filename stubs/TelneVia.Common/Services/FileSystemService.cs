@@ -39,8 +39,15 @@ namespace TelneVia.Common.Services
 
         public void AddRecentConfigurationFile(string path, int maxCount)
         {
-            recentConfigurationFiles.Remove(path);
-            recentConfigurationFiles.Insert(0, path);
+            int index = recentConfigurationFiles.IndexOf(path);
+            if (index >= 0)
+            {
+                recentConfigurationFiles.Move(index, 0);
+            }
+            else
+            {
+                recentConfigurationFiles.Insert(0, path);
+            }
             while (recentConfigurationFiles.Count > maxCount)
             {
                 recentConfigurationFiles.RemoveAt(recentConfigurationFiles.Count - 1);
