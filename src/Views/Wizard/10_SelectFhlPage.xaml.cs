@@ -11,6 +11,16 @@ namespace TelneVia.UltrasonicEvalSoftware.Views.Wizard
             InitializeComponent();
         }
 
+        private void HitStart_SourceUpdated(object sender, DataTransferEventArgs e)
+        {
+            ((WizardWindowViewModel)DataContext).UpdateAmPdEndCommand.Execute(null);
+        }
+
+        private void HitSum_SourceUpdated(object sender, DataTransferEventArgs e)
+        {
+            ((WizardWindowViewModel)DataContext).UpdateTofHitEndCommand.Execute(null);
+        }
+
         private void ReleaseDelay_SourceUpdated(object sender, DataTransferEventArgs e)
         {
             ((WizardWindowViewModel)DataContext).UpdateReleaseDelayDownCommand.Execute(null);
