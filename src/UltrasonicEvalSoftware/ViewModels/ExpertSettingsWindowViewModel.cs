@@ -154,6 +154,7 @@ namespace TelneVia.UltrasonicEvalSoftware.ViewModels
                 {
                     FileName = "cmd.exe",
                     Verb = "runas",
+                    UseShellExecute = true,
                     Arguments = $"/C \"{cmdFilePath}\""
                 };
 
