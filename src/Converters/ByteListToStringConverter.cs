@@ -22,7 +22,7 @@ namespace TelneVia.UltrasonicEvalSoftware.Converters
 
                 if ((values[0] as IEnumerable<byte>) is IEnumerable<byte> byteList)
                 {
-                    if (Skip > 0 && byteList.Count() > Skip)
+                    if (Skip > 0)
                     {
                         byteList = byteList.Skip(Skip);
                     }

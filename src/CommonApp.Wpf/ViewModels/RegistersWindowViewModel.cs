@@ -198,8 +198,6 @@ namespace TelneVia.UltrasonicEvalSoftware.ViewModels {
 					ConfigRegistersGroupRam.Add(DeviceInterface?.ConfigurationRegister);
 					ConfigRegistersGroupRam.Add(DeviceInterface?.SpecialHandlingRegister);
 					ConfigRegistersGroupRam.Reload();
-					ConfigRegistersGroupRam.Remove(DeviceInterface?.ConfigurationRegister);
-					ConfigRegistersGroupRam.Remove(DeviceInterface?.SpecialHandlingRegister);
 				}
 			} catch (TelneViaUsbException e) {
 				At2Tools.Shepherd.Logging.Log.Exception(e);
@@ -207,6 +205,9 @@ namespace TelneVia.UltrasonicEvalSoftware.ViewModels {
 			} catch (Exception e) {
 				At2Tools.Shepherd.Logging.Log.Exception(e);
 				NotificationService.Exception(e);
+			} finally {
+				ConfigRegistersGroupRam?.Remove(DeviceInterface?.ConfigurationRegister);
+				ConfigRegistersGroupRam?.Remove(DeviceInterface?.SpecialHandlingRegister);
 			}
 		}
         #endregion Command functions

@@ -328,8 +328,8 @@ namespace TelneVia.UltrasonicEvalSoftware.ViewModels
                 {
                     if(!SessionService.SaveConfig(DeviceInterface, path))
                         NotificationService.Error(Strings.ErrorSessionSaveMessage, Strings.ErrorSessionSaveTitle);
-
-                    FileSystemService.AddRecentConfigurationFile(path, Settings.MaxRecentConfigs);
+                    else
+                        FileSystemService.AddRecentConfigurationFile(path, Settings.MaxRecentConfigs);
                 }
             }
         }

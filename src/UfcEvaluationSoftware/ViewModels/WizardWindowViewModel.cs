@@ -448,10 +448,13 @@ namespace TelneVia.UltrasonicEvalSoftware.ViewModels
 		{
 			PicoProgService.LoadDefaultConfig(PicoProgInfo.ChipType); // Geneal Defaults
 
-			// Wizard Defaults
+			// Wizard Defaults (an earlier run's choices are forgotten first, so that each setter writes its default to the reloaded configuration)
+			measurementRate = 0;
 			MeasurementRate = WizardMeasurementRate.OneOverHundredMs;
 			if(DeviceInterface != null)
 			{
+				fireFrequency = 0;
+
 				// AS6031 defaults
 				if(PicoProgInfo.ChipType == ChipType.AS6031)
 				{
@@ -468,6 +471,7 @@ namespace TelneVia.UltrasonicEvalSoftware.ViewModels
 				}
 
 				// Common defaults
+				isPhaseInsertionEnabled = true;
 				IsPhaseInsertionEnabled = false;
 				TemperatureModeInternal = TemperatureModeCold = TemperatureModeHot = false;
 				ExecuteUpdateTemperatureModeCommand();

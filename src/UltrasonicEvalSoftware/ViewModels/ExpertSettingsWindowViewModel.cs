@@ -7,7 +7,9 @@ using TelneVia.Usb;
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Text.RegularExpressions;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Windows;
 using static At2Tools.Common.Utilities.Utils;
 using static At2Tools.Shepherd.Logging.Log;
@@ -162,7 +164,7 @@ namespace TelneVia.UltrasonicEvalSoftware.ViewModels
                 try
                 {
                     //Start
-                    var process = new Process
+                    using var process = new Process
                     {
                         StartInfo = processStartInfo
                     };
@@ -188,7 +190,7 @@ namespace TelneVia.UltrasonicEvalSoftware.ViewModels
         /// Executes the <see cref="UpdatePicoProgLiteFirmwareCommand"/>
         /// </summary>
         [Obsolete]
-        private void ExecuteUpdatePicoProgLiteFirmwareCommand()
+        private async void ExecuteUpdatePicoProgLiteFirmwareCommand()
         {
             ResetStates();
 
@@ -209,11 +211,11 @@ namespace TelneVia.UltrasonicEvalSoftware.ViewModels
                         EnablePicoProgLiteBootloaderCommand.Execute(null);
 
                         //Give device time to reboot into bootloader mode
-                        Thread.Sleep(5000);
+                        await Task.Delay(5000);
                     }
 
                     //Check if a single bootloader device is detected
-                    var detected = IsSingleBootloaderDeviceDetected();
+                    var detected = await Task.Run(IsSingleBootloaderDeviceDetected);
                     if (detected)
                     {
                         var fwPath = DialogService.OpenFile(Strings.DialogLoadPicoProgLiteFirmwareTitle, Strings.DialogLoadPicoProgLiteFirmwareFilter, FileDialog.FileDialogType.OpenFileDialog, "");
@@ -229,7 +231,7 @@ namespace TelneVia.UltrasonicEvalSoftware.ViewModels
                                         DialogService.Confirm(Strings.DialogPicoProgLiteFwUpdateInvalidFilenameMessage, Strings.DialogPicoProgLiteFwUpdateTitle, MessageBoxButton.YesNo, MessageBoxImage.Exclamation, MessageBoxResult.Yes, MessageBoxResult.No))
                                     {
                                         //Download
-                                        var result = DownloadFirmware(fwPath);
+                                        var result = await Task.Run(() => DownloadFirmware(fwPath));
 
                                         //Show result
                                         switch (result)
@@ -291,7 +293,7 @@ namespace TelneVia.UltrasonicEvalSoftware.ViewModels
                 try
                 {
                     //Start
-                    var process = new Process
+                    using var process = new Process
                     {
                         StartInfo = processStartInfo
                     };
@@ -346,7 +348,7 @@ namespace TelneVia.UltrasonicEvalSoftware.ViewModels
                 try
                 {
                     //Start
-                    var process = new Process
+                    using var process = new Process
                     {
                         StartInfo = processStartInfo
                     };
@@ -410,7 +412,8 @@ namespace TelneVia.UltrasonicEvalSoftware.ViewModels
                     //Percentage progress?
                     else if (output.Contains("%"))
                     {
-                        PicoProgLiteFirmwareDownloadProgress = 0;
+                        int.TryParse(Regex.Match(output, @"(\d+)\s*%").Groups[1].Value, out int percent);
+                        PicoProgLiteFirmwareDownloadProgress = percent;
                     }
                 }
 

@@ -83,6 +83,11 @@ namespace TelneVia.UltrasonicEvalSoftware.ViewModels
 
             PlotBuffers1 = null;
             PlotBuffers2 = null;
+
+            if (DeviceInterface != null)
+            {
+                InitPlotBufferTypes();
+            }
         }
 
         protected void InitPlotBufferTypes()

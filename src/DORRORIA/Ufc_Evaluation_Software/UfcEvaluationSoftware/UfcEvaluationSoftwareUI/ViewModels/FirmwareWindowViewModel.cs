@@ -85,8 +85,8 @@ namespace TelneVia.UltrasonicEvalSoftware.ViewModels
         public DelegateCommand RecallFirmwareCommand => recallFirmwareCommand ?? (recallFirmwareCommand = new DelegateCommand(ExecuteRecallFirmwareCommand, () => DeviceInterface != null && !IsMeasuring && !IsDummy));
         public DelegateCommand<string> LoadUserCodeFromFileCommand => loadUserCodeFromFileCommand ?? (loadUserCodeFromFileCommand = new DelegateCommand<string>(ExecuteLoadUserCodeFromFileCommand, (path) => File.Exists(path) && DeviceInterface != null));
         public DelegateCommand<string> LoadUserDataFromFileCommand => loadUserDataFromFileCommand ?? (loadUserDataFromFileCommand = new DelegateCommand<string>(ExecuteLoadUserDataFromFileCommand, (path) => File.Exists(path) && DeviceInterface != null));
-        public DelegateCommand<string> SaveUserDataToFileCommand => saveUserDataToFileCommand ?? (saveUserDataToFileCommand = new DelegateCommand<string>(ExecuteSaveUserDataToFileCommand, (path) => File.Exists(path) && DeviceInterface != null));
-        public DelegateCommand<string> SaveUserDataToHexFileCommand => saveUserDataToHexFileCommand ?? (saveUserDataToHexFileCommand = new DelegateCommand<string>(ExecuteSaveUserDataToHexFileCommand, (path) => File.Exists(path) && DeviceInterface != null));
+        public DelegateCommand<string> SaveUserDataToFileCommand => saveUserDataToFileCommand ?? (saveUserDataToFileCommand = new DelegateCommand<string>(ExecuteSaveUserDataToFileCommand, (path) => DeviceInterface != null));
+        public DelegateCommand<string> SaveUserDataToHexFileCommand => saveUserDataToHexFileCommand ?? (saveUserDataToHexFileCommand = new DelegateCommand<string>(ExecuteSaveUserDataToHexFileCommand, (path) => DeviceInterface != null));
         public DelegateCommand DownloadCodeCommand => downloadCodeCommand ?? (downloadCodeCommand = new DelegateCommand(ExecuteDownloadCodeCommand, () => DeviceInterface != null && !IsMeasuring && !IsDummy && DeviceInterface.Firmware.CodeUser.Data.Count > 0));
         public DelegateCommand DownloadDataCommand => downloadDataCommand ?? (downloadDataCommand = new DelegateCommand(ExecuteDownloadDataCommand, () => DeviceInterface != null && !IsMeasuring && !IsDummy && DeviceInterface.Firmware.DataUser.Data.Count > 0));
         public DelegateCommand<bool> DownloadCodeAndDataCommand => downloadCodeAndDataCommand ?? (downloadCodeAndDataCommand = new DelegateCommand<bool>(ExecuteDownloadCodeAndDataCommand, (bool lockFirmware) => DeviceInterface != null && !IsMeasuring && !IsDummy && DeviceInterface.Firmware.CodeUser.Data.Count > 0 && DeviceInterface.Firmware.DataUser.Data.Count > 0));
@@ -99,7 +99,7 @@ namespace TelneVia.UltrasonicEvalSoftware.ViewModels
         public DelegateCommand OpenAssemblerHelpCommand => openAssemblerHelpCommand ?? (openAssemblerHelpCommand = new DelegateCommand(ExecuteOpenAssemblerHelpCommand));
         public DelegateCommand RemoveAllCustomFlagsCommand => removeAllCustomFlagsCommand ?? (removeAllCustomFlagsCommand = new DelegateCommand(ExecuteRemoveAllCustomFlagsCommand));
         public DelegateCommand<string> LoadCustomFlagsFromFileCommand => loadCustomFlagsFromFileCommand ?? (loadCustomFlagsFromFileCommand = new DelegateCommand<string>(ExecuteLoadCustomFlagsFromFileCommand, (path) => File.Exists(path) && DeviceInterface != null));
-        public DelegateCommand<string> SaveCustomFlagsToFileCommand => saveCustomFlagsToFileCommand ?? (saveCustomFlagsToFileCommand = new DelegateCommand<string>(ExecuteSaveCustomFlagsToFileCommand, (path) => File.Exists(path) && DeviceInterface != null));
+        public DelegateCommand<string> SaveCustomFlagsToFileCommand => saveCustomFlagsToFileCommand ?? (saveCustomFlagsToFileCommand = new DelegateCommand<string>(ExecuteSaveCustomFlagsToFileCommand, (path) => DeviceInterface != null));
 
         protected ISessionService SessionService { get; private set; }
         protected INotificationService NotificationService { get; private set; }
@@ -397,42 +397,71 @@ namespace TelneVia.UltrasonicEvalSoftware.ViewModels
 
         private void ExecuteDownloadDataCommand()
         {
-            if (DeviceInterface != null)
+            try
             {
-                ConfigurationErrorFlags error = DeviceInterface.Firmware.VerifyFirmwareConfiguration();
-                if (error == ConfigurationErrorFlags.NoError)
+                if (DeviceInterface != null)
                 {
-                    DeviceInterface.Firmware.DownloadData();
-                }
-                else if (error == ConfigurationErrorFlags.DivModeIncorrect)
-                {
-                    if (DialogService.Confirm(Strings.DialogFirmwareInvalidDivMode, Assembly.GetEntryAssembly().GetCustomAttribute<AssemblyTitleAttribute>().Title, System.Windows.MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.Yes, MessageBoxResult.No))
+                    ConfigurationErrorFlags error = DeviceInterface.Firmware.VerifyFirmwareConfiguration();
+                    if (error == ConfigurationErrorFlags.NoError)
                     {
-                        DeviceInterface?.Firmware.DownloadData();
+                        DeviceInterface.Firmware.DownloadData();
+                    }
+                    else if (error == ConfigurationErrorFlags.DivModeIncorrect)
+                    {
+                        if (DialogService.Confirm(Strings.DialogFirmwareInvalidDivMode, Assembly.GetEntryAssembly().GetCustomAttribute<AssemblyTitleAttribute>().Title, System.Windows.MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.Yes, MessageBoxResult.No))
+                        {
+                            DeviceInterface?.Firmware.DownloadData();
+                        }
                     }
                 }
+            }
+            catch (TelneViaUsbException usbException)
+            {
+                Log.Exception(usbException);
+                NotificationService.UsbException(usbException, "Error");
+            }
+            catch (Exception exception)
+            {
+                Log.Exception(exception);
+                NotificationService.Exception(exception, "", "", "Error");
             }
         }
 
         private void ExecuteDownloadCodeAndDataCommand(bool lockFirmware)
         {
-            if (DeviceInterface != null)
+            bool downloaded = false;
+            try
             {
-                ConfigurationErrorFlags error = DeviceInterface.Firmware.VerifyFirmwareConfiguration();
-                if (error == ConfigurationErrorFlags.NoError)
+                if (DeviceInterface != null)
                 {
-                    DeviceInterface.Firmware.DownloadCodeAndData(lockFirmware);
-                }
-                else if (error == ConfigurationErrorFlags.DivModeIncorrect)
-                {
-                    if (DialogService.Confirm(Strings.DialogFirmwareInvalidDivMode, Assembly.GetEntryAssembly().GetCustomAttribute<AssemblyTitleAttribute>().Title, System.Windows.MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.Yes, MessageBoxResult.No))
+                    ConfigurationErrorFlags error = DeviceInterface.Firmware.VerifyFirmwareConfiguration();
+                    if (error == ConfigurationErrorFlags.NoError)
                     {
-                        DeviceInterface?.Firmware.DownloadCodeAndData(lockFirmware);
+                        DeviceInterface.Firmware.DownloadCodeAndData(lockFirmware);
+                        downloaded = true;
+                    }
+                    else if (error == ConfigurationErrorFlags.DivModeIncorrect)
+                    {
+                        if (DialogService.Confirm(Strings.DialogFirmwareInvalidDivMode, Assembly.GetEntryAssembly().GetCustomAttribute<AssemblyTitleAttribute>().Title, System.Windows.MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.Yes, MessageBoxResult.No))
+                        {
+                            DeviceInterface?.Firmware.DownloadCodeAndData(lockFirmware);
+                            downloaded = true;
+                        }
                     }
                 }
             }
+            catch (TelneViaUsbException usbException)
+            {
+                Log.Exception(usbException);
+                NotificationService.UsbException(usbException, "Error");
+            }
+            catch (Exception exception)
+            {
+                Log.Exception(exception);
+                NotificationService.Exception(exception, "", "", "Error");
+            }
 
-            if (ResetAndStartAfterDownload && ResetAndStartMeasurementCommand.CanExecute(null))
+            if (downloaded && ResetAndStartAfterDownload && ResetAndStartMeasurementCommand.CanExecute(null))
             {
                 ResetAndStartMeasurementCommand.Execute(null);
             }
