@@ -66,11 +66,11 @@ namespace TelneVia.UltrasonicEvalSoftware.ViewModels
 
         public IList<string> RecentConfigurationFiles { get; }
 
-        public IEnumerable<object> TemperatePauseValues
+        public IEnumerable<object> TemperaturePauseValues
         {
             get
             {
-                IEnumerable<object> list = new EnumToItemsSourceConverter().Convert(typeof(TemperaturePauseTime), Type.GetType("IEnumerable"), null, CultureInfo.InvariantCulture)
+                IEnumerable<object> list = new EnumToItemsSourceConverter().Convert(typeof(TemperaturePauseTime), typeof(IEnumerable<object>), null, CultureInfo.InvariantCulture)
                         as IEnumerable<object>;
 
                 if(list != null)
@@ -79,30 +79,8 @@ namespace TelneVia.UltrasonicEvalSoftware.ViewModels
                 return null;
             }
         }
-        public IEnumerable<FDBItem> AmplitudeResultItems
-        {
-            get
-            {
-                AS6031 device = DeviceInterface;
-
-                if(device == null)
-                    return null;
-
-                return device.FrontendDataBufferAM.Data.Take(2);
-            }
-        }
-        public IEnumerable<FDBItem> TofResultItems
-        {
-            get
-            {
-                AS6031 device = DeviceInterface;
-
-                if(device == null)
-                    return null;
-
-                return device.FrontendDataBufferTOF.Data.Take(4);
-            }
-        }
+        public IEnumerable<FDBItem> AmplitudeResultItems => DeviceInterface?.FrontendDataBufferAM.Data.Take(2);
+        public IEnumerable<FDBItem> TofResultItems => DeviceInterface?.FrontendDataBufferTOF.Data.Take(4);
         public IEnumerable<TofDetailResultItem> TofDetailResultItems
         {
             get
@@ -131,54 +109,10 @@ namespace TelneVia.UltrasonicEvalSoftware.ViewModels
                 return null;
             }
         }
-        public IEnumerable<FDBItemUint> TemperatureTask1RawResultItems
-        {
-            get
-            {
-                AS6031 device = DeviceInterface;
-
-                if(device == null)
-                    return null;
-
-                return device.FrontendDataBufferTM2W.RawData.Where(i => i.Tag == 1);
-            }
-        }
-        public IEnumerable<FDBItemUint> TemperatureTask2RawResultItems
-        {
-            get
-            {
-                AS6031 device = DeviceInterface;
-
-                if(device == null)
-                    return null;
-
-                return device.FrontendDataBufferTM2W.RawData.Where(i => i.Tag == 2);
-            }
-        }
-        public IEnumerable<FDBItem> TemperatureTask1CalculatedResultItems
-        {
-            get
-            {
-                AS6031 device = DeviceInterface;
-
-                if(device == null)
-                    return null;
-
-                return device.FrontendDataBufferTM2W.CalculatedData.Where(i => i.Tag == 1);
-            }
-        }
-        public IEnumerable<FDBItem> TemperatureTask2CalculatedResultItems
-        {
-            get
-            {
-                AS6031 device = DeviceInterface;
-
-                if(device == null)
-                    return null;
-
-                return device.FrontendDataBufferTM2W.CalculatedData.Where(i => i.Tag == 2);
-            }
-        }
+        public IEnumerable<FDBItemUint> TemperatureTask1RawResultItems => DeviceInterface?.FrontendDataBufferTM2W.RawData.Where(i => i.Tag == 1);
+        public IEnumerable<FDBItemUint> TemperatureTask2RawResultItems => DeviceInterface?.FrontendDataBufferTM2W.RawData.Where(i => i.Tag == 2);
+        public IEnumerable<FDBItem> TemperatureTask1CalculatedResultItems => DeviceInterface?.FrontendDataBufferTM2W.CalculatedData.Where(i => i.Tag == 1);
+        public IEnumerable<FDBItem> TemperatureTask2CalculatedResultItems => DeviceInterface?.FrontendDataBufferTM2W.CalculatedData.Where(i => i.Tag == 2);
 
         public DelegateCommand<string> LoadProjectCommand => loadProjectCommand ?? (loadProjectCommand = new DelegateCommand<string>(ExecuteLoadProjectCommand, path => DeviceInterface != null));
         public DelegateCommand<string> SaveProjectCommand => saveProjectCommand ?? (saveProjectCommand = new DelegateCommand<string>(ExecuteSaveProjectCommand, path => DeviceInterface != null));
@@ -373,7 +307,7 @@ namespace TelneVia.UltrasonicEvalSoftware.ViewModels
                     FileInfo file = new FileInfo(path);
 
                     if(file.Exists || Directory.Exists(file.DirectoryName))
-                        initialDirectory = new FileInfo(path).DirectoryName;
+                        initialDirectory = file.DirectoryName;
 
                     initialFileName = file.Name;
                 }
@@ -417,7 +351,7 @@ namespace TelneVia.UltrasonicEvalSoftware.ViewModels
                 {
                     string logFilePath = DeviceInterface.Logger.Path;
 
-                    if(logFilePath != null && !string.IsNullOrWhiteSpace(logFilePath))
+                    if(!string.IsNullOrWhiteSpace(logFilePath))
                     {
                         FileInfo logFile = new FileInfo(logFilePath);
                         Process.Start(new ProcessStartInfo(logFile.DirectoryName) { UseShellExecute = true });
