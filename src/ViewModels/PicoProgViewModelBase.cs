@@ -15,7 +15,7 @@ namespace TelneVia.UltrasonicEvalSoftware.ViewModels
     {
         AS6031 deviceInterface;
 
-        public bool isMeasuring;
+        bool isMeasuring;
 
         DelegateCommand writeConfigCommand;
         DelegateCommand systemResetCommand;
@@ -95,7 +95,7 @@ namespace TelneVia.UltrasonicEvalSoftware.ViewModels
         {
             get
             {
-                return ((Chip)DeviceInterface)?.PicoProgInterface;
+                return DeviceInterface?.PicoProgInterface;
             }
             set
             {
@@ -257,7 +257,7 @@ namespace TelneVia.UltrasonicEvalSoftware.ViewModels
         {
             if (DeviceInterface != null)
             {
-                PicoProgService.ReInitialize(((Chip)DeviceInterface).PicoProgInterface);
+                PicoProgService.ReInitialize(DeviceInterface.PicoProgInterface);
             }
             else
             {
