@@ -17,10 +17,10 @@ namespace TelneVia.UltrasonicEvalSoftware.Converters
 
         public object Convert(object[] values, Type targetType, object parameter, CultureInfo culture)
         {
-            if (values != null && values.Count() > 0)
+            if (values != null && values.Length > 0)
             {
 
-                if ((values[0] as IEnumerable<byte>) is IEnumerable<byte> byteList)
+                if (values[0] is IEnumerable<byte> byteList)
                 {
                     if (Skip > 0)
                     {

@@ -26,8 +26,8 @@ namespace TelneVia.UltrasonicEvalSoftware.ViewModels
                 {
                     if (resDictTelnevia[key] is Color c)
                     {
-                        string colorName = key.Substring(0, key.Count() - 3);
-                        ColorVariant colorVariant = new ColorVariant(key.Substring(key.Count() - 3), c);
+                        string colorName = key.Substring(0, key.Length - 3);
+                        ColorVariant colorVariant = new ColorVariant(key.Substring(key.Length - 3), c);
 
                         ColorPalette colorPalette = allPalettes.Where(p => p.Name == colorName).FirstOrDefault();
                         if (colorPalette == null)

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Reflection;
-using System.Runtime.CompilerServices;
 using System.Windows;
 using At2Tools.Shepherd.Logging;
 using TelneVia.Common.Commands;
@@ -408,7 +407,7 @@ namespace TelneVia.UltrasonicEvalSoftware.ViewModels
                     }
                     else if (error == ConfigurationErrorFlags.DivModeIncorrect)
                     {
-                        if (DialogService.Confirm(Strings.DialogFirmwareInvalidDivMode, Assembly.GetEntryAssembly().GetCustomAttribute<AssemblyTitleAttribute>().Title, System.Windows.MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.Yes, MessageBoxResult.No))
+                        if (DialogService.Confirm(Strings.DialogFirmwareInvalidDivMode, Assembly.GetEntryAssembly().GetCustomAttribute<AssemblyTitleAttribute>().Title, MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.Yes, MessageBoxResult.No))
                         {
                             DeviceInterface?.Firmware.DownloadData();
                         }
@@ -442,7 +441,7 @@ namespace TelneVia.UltrasonicEvalSoftware.ViewModels
                     }
                     else if (error == ConfigurationErrorFlags.DivModeIncorrect)
                     {
-                        if (DialogService.Confirm(Strings.DialogFirmwareInvalidDivMode, Assembly.GetEntryAssembly().GetCustomAttribute<AssemblyTitleAttribute>().Title, System.Windows.MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.Yes, MessageBoxResult.No))
+                        if (DialogService.Confirm(Strings.DialogFirmwareInvalidDivMode, Assembly.GetEntryAssembly().GetCustomAttribute<AssemblyTitleAttribute>().Title, MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.Yes, MessageBoxResult.No))
                         {
                             DeviceInterface?.Firmware.DownloadCodeAndData(lockFirmware);
                             downloaded = true;

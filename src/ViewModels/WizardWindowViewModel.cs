@@ -121,7 +121,7 @@ namespace TelneVia.UltrasonicEvalSoftware.ViewModels
 			{
 				if(DeviceInterface != null)
 				{
-					double timeInSeconds = (double)value / 1e9;
+					double timeInSeconds = value / 1e9;
 					DeviceInterface.ConfigurationRegister.FBG_PHASE_INS = DeviceInterface.WizardCalcPhaseInsertionTime(timeInSeconds);
 				}
 			}
@@ -543,13 +543,13 @@ namespace TelneVia.UltrasonicEvalSoftware.ViewModels
 				{
 					case ChipType.AS6031:
 						DeviceInterface.ConfigurationRegister.USM_NOISE_MASK_WIN = DeviceInterface.WizardCalcDefaultNoiseMaskWindow_AS6031();
-						DeviceInterface.SpecialHandlingRegister.SHR_USM_RLS_DLY_U = (uint)DeviceInterface.WizardCalcDefaultUSMReleaseDelayUpDown_AS6031();
+						DeviceInterface.SpecialHandlingRegister.SHR_USM_RLS_DLY_U = DeviceInterface.WizardCalcDefaultUSMReleaseDelayUpDown_AS6031();
 						DeviceInterface.SpecialHandlingRegister.SHR_USM_RLS_DLY_D = DeviceInterface.SpecialHandlingRegister.SHR_USM_RLS_DLY_U;
 						break;
 
 					case ChipType.AS6040:
 						DeviceInterface.ConfigurationRegister.USM_NOISE_MASK_WIN = 0x01;
-						DeviceInterface.SpecialHandlingRegister.SHR_USM_RLS_DLY_U = (uint)DeviceInterface.WizardCalcDefaultUSMReleaseDelayUpDown_AS6040();
+						DeviceInterface.SpecialHandlingRegister.SHR_USM_RLS_DLY_U = DeviceInterface.WizardCalcDefaultUSMReleaseDelayUpDown_AS6040();
 						DeviceInterface.SpecialHandlingRegister.SHR_USM_RLS_DLY_D = DeviceInterface.SpecialHandlingRegister.SHR_USM_RLS_DLY_U;
 						break;
 				}
@@ -563,8 +563,8 @@ namespace TelneVia.UltrasonicEvalSoftware.ViewModels
 
 		private void ExecuteSearchFhlCommand(string nextPage)
 		{
-			int searchMaxWidth = (Medium == WizardMedium.Gas) ? 16 : 12;
-			SearchFhlResult = DeviceInterface?.SearchFHL((uint)searchMaxWidth);
+			uint searchMaxWidth = (Medium == WizardMedium.Gas) ? 16u : 12u;
+			SearchFhlResult = DeviceInterface?.SearchFHL(searchMaxWidth);
 			OnPropertyChanged(nameof(SearchFhlResultTof));
 
 			if(!string.IsNullOrWhiteSpace(nextPage))
